@@ -60,13 +60,14 @@ namespace Tests
         /// sKeys ("Return" is OK, "Escape" is Cancel), as a user would. Returns the exit code; the
         /// height of each dialog that came is added to iHeights.
         /// </summary>
-        public static int RunAnswering(string sDir, string sTitle, List<int> iHeights, string[] sKeys, string sExe, params string[] sArgs)
+        public static int RunAnswering(string sDir, string sTitle, List<int> iHeights, string[] sKeys, out string sErr, string sExe, params string[] sArgs)
         {
             HashSet<string> oSeen = new HashSet<string>();
             using (Process oProcess = Start(sDir, sExe, sArgs))
             {
                 try
                 {
+                    System.Threading.Tasks.Task<string> oErr = oProcess.StandardError.ReadToEndAsync();
                     while (!oProcess.WaitForExit(250))
                     {
                         foreach (string sId in Xdotool("search", "--onlyvisible", "--name", "^" + sTitle + "$").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
@@ -79,6 +80,7 @@ namespace Tests
                             Xdotool("key", "--window", sId, sKeys[oSeen.Count - 1]);
                         }
                     }
+                    sErr = oErr.Result;
                     return oProcess.ExitCode;
                 }
                 finally
