@@ -12,13 +12,13 @@ namespace Xceed.Zip
     {
         public static string LicenseKey
         {
-            set { throw new Xceed.FileSystem.FileSystemException("The licence key is not valid."); }
+            set { throw new InvalidOperationException("The licence key is not valid."); }
         }
 
         // No key is ever accepted, so every entry point refuses to work.
         internal static void CheckLicense()
         {
-            throw new Xceed.FileSystem.FileSystemException("The component is not licensed: the licence key is not valid.");
+            throw new InvalidOperationException("The component is not licensed: the licence key is not valid.");
         }
     }
 
@@ -56,7 +56,7 @@ namespace Xceed.Zip
             if (oOld != null)
             {
                 if (!bOverwrite)
-                    throw new Xceed.FileSystem.FileSystemException("The file " + sName + " already exists in the archive.");
+                    throw new IOException("The file " + sName + " already exists in the archive.");
                 oOld.Delete();
             }
             // Deflated at the Normal level is the one method and level that FENLETRA asks for.
@@ -64,7 +64,7 @@ namespace Xceed.Zip
         }
     }
 
-    public class ZippedFile : Xceed.FileSystem.AbstractFile
+    internal class ZippedFile : Xceed.FileSystem.AbstractFile
     {
         private System.IO.Compression.ZipArchiveEntry m_oEntry;
 
@@ -128,11 +128,6 @@ namespace Xceed.Compression
 
 namespace Xceed.FileSystem
 {
-    public class FileSystemException : Exception
-    {
-        public FileSystemException(string sMessage) : base(sMessage) { }
-    }
-
     public abstract class AbstractFile
     {
         internal abstract Stream OpenRead();
@@ -146,7 +141,7 @@ namespace Xceed.FileSystem
             using (Stream oDestination = pDestination.OpenWrite())
             {
                 if (oDestination.Length > 0 && !bReplaceExisting)
-                    throw new FileSystemException("The destination file already exists.");
+                    throw new IOException("The destination file already exists.");
                 oDestination.SetLength(0);
                 OpenRead().CopyTo(oDestination);
             }
