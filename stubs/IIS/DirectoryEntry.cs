@@ -11,7 +11,7 @@ namespace System.DirectoryServices
 {
     public class DirectoryEntry
     {
-        internal const string METABASE_KEY = @"SOFTWARE\Microsoft\InetStp\Metabase";
+        private const string METABASE_KEY = @"SOFTWARE\Microsoft\InetStp\Metabase";
 
         public PropertyCollection Properties { get; private set; }
 

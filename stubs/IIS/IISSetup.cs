@@ -5,6 +5,7 @@
 //   IIS.exe none
 //   IIS.exe <major.minor> <metabase|nometabase> <running|stopped> [restriction list entry ...]
 using System;
+using System.DirectoryServices;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -46,9 +47,10 @@ namespace IIS
                         oComponents.SetValue("ADSICompatibility", 1, RegistryValueKind.DWord);
                     }
                 }
-                using (RegistryKey oW3SVC = oKey.CreateSubKey(@"Metabase\localhost\W3SVC"))
-                    oW3SVC.SetValue("WebSvcExtRestrictionList", CmdArgs.Skip(3).ToArray(), RegistryValueKind.MultiString);
             }
+            DirectoryEntry oW3SVC = new DirectoryEntry("IIS://localhost/W3SVC");
+            oW3SVC.Properties["WebSvcExtRestrictionList"].AddRange(CmdArgs.Skip(3));
+            oW3SVC.CommitChanges();
             using (RegistryKey oKey = Registry.LocalMachine.CreateSubKey(W3SVCRegKeyName))
                 oKey.SetValue("Status", (int)(CmdArgs[2] == "running" ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped), RegistryValueKind.DWord);
 
