@@ -16,6 +16,7 @@ namespace AdjustIISAspNetConfig
             if ((rdir != null))
             {
                 pEntryValue = rdir.GetValue(pEntryName);
+                rdir.Close();
                 return !(pEntryValue == null);
             }
 
@@ -40,6 +41,7 @@ namespace AdjustIISAspNetConfig
                 }
 
                 rdir.SetValue(pEntryName, pEntryValue);
+                rdir.Close();
                 return true;
             }
             catch (Exception)

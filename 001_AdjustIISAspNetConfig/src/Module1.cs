@@ -70,9 +70,13 @@ namespace AdjustIISAspNetConfig
                             oDirEntry.CommitChanges();
                         }
                         else
+                        {
+                            oDirEntry.Dispose();
                             return false;
+                        }
                     }
                 }
+                oDirEntry.Dispose();
             }
 
             if (oFileVersionInfo.FileMajorPart == 7)

@@ -92,10 +92,19 @@ namespace FENLETRA
             finally
             {
                 // EndUpdate pairs with BeginUpdate and runs even after an exception, whenever the
-                // archive object was created.
+                // archive object was created. The archive is written there, so a failure to write
+                // it is a packing failure too.
                 if (zipArchive != null)
                 {
-                    zipArchive.EndUpdate();
+                    try
+                    {
+                        zipArchive.EndUpdate();
+                    }
+                    catch (Exception e)
+                    {
+                        Trace.WriteLine(e.Message);
+                        returnValue = 1001;
+                    }
                 }
             }
 

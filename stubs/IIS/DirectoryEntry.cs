@@ -9,7 +9,7 @@ using Microsoft.Win32;
 
 namespace System.DirectoryServices
 {
-    public class DirectoryEntry
+    public class DirectoryEntry : ComponentModel.Component
     {
         private const string METABASE_KEY = @"SOFTWARE\Microsoft\InetStp\Metabase";
 
