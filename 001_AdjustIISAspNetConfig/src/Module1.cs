@@ -17,7 +17,7 @@ namespace AdjustIISAspNetConfig
 
         private const string STR_IIS_NOTINSTALLED = "IIS is not installed, please install it from Control Panel - Windows components before continuing this install";
         private const string STR_IIS_NOTRUNNING = "IIS is installed but stopped. Please start the IIS server before continuing";
-        private const string STR_IIS_METABASE_NOTINSTALLED = "The IIS 6 Metabase Compatibility Component is required. It's part of the Windows components. To install it:\r\n\r\na) on Windows 2008, Windows 2008 R2 and Windows 7 select :\r\n- Control Panel\r\n\t- Programs and Features\r\n\t- Turn Windows features on or off\r\n\t- Roles\r\n\t- Web Server (IIS)\r\n\t- Add Role Services\r\n\t- IIS 6 Management Compatibility\r\n\t- IIS 6 Metabase Compatibility" + "" + "\r\n\r\nb) on Windows Vista, select :\r\n\t- Control Panel\r\n\t- Programs and Features\r\n\t- Turn Windows features on or off\r\n\t- Internet Services (IIS)\r\n\t- Web Administration Tools\r\n\t- IIS 6 Management Compatibility\r\n\t- IIS 6 Metabase Compatibility";
+        private const string STR_IIS_METABASE_NOTINSTALLED = "The IIS 6 Metabase Compatibility Component is required. It's part of the Windows components. To install it:\r\n\r\na) on Windows 2008, Windows 2008 R2 and Windows 7 select :\r\n- Control Panel\r\n\t- Programs and Features\r\n\t- Turn Windows features on or off\r\n\t- Roles\r\n\t- Web Server (IIS)\r\n\t- Add Role Services\r\n\t- IIS 6 Management Compatibility\r\n\t- IIS 6 Metabase Compatibility" + "\r\n\r\nb) on Windows Vista, select :\r\n\t- Control Panel\r\n\t- Programs and Features\r\n\t- Turn Windows features on or off\r\n\t- Internet Services (IIS)\r\n\t- Web Administration Tools\r\n\t- IIS 6 Management Compatibility\r\n\t- IIS 6 Metabase Compatibility";
         private const string STR_IIS_7_POOL_MANAGEMENT_PIPELINE_WARNING = "";
         private const string STR_IIS_SUPPORTED = "ASP.NET v4.0.30319";
 
@@ -27,7 +27,7 @@ namespace AdjustIISAspNetConfig
         /// </summary>
         public static bool AdjustWebServerConf(bool p_bSilent, string sTitle)
         {
-            FileVersionInfo oFileVersionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Environment.SystemDirectory + @"\inetsrv\inetinfo.exe");
+            FileVersionInfo oFileVersionInfo = FileVersionInfo.GetVersionInfo(System.Environment.SystemDirectory + @"\inetsrv\inetinfo.exe");
 
 			bool bUpdateConfirmed = false;
    			int	iCount;
@@ -41,7 +41,7 @@ namespace AdjustIISAspNetConfig
                 newVal = string.Empty;
                 bUpdateConfirmed = false;
 
-                for (int i = 0, loopTo = (iCount - 1); i <= loopTo; i++)
+                for (int i = 0; i < iCount; i++)
                 {
                     newVal = Conversions.ToString(oDirEntry.Properties["WebSvcExtRestrictionList"][i]);
 
@@ -87,7 +87,7 @@ namespace AdjustIISAspNetConfig
                 {
                     // Warning, we are on IIS7.
 
-                    MsgBoxResult eMsgBoxResultConfirm = Interaction.MsgBox(GetIISPoolManagmentPipelineWarningString(@sTitle), MsgBoxStyle.OkCancel, sTitle);
+                    MsgBoxResult eMsgBoxResultConfirm = Interaction.MsgBox(GetIISPoolManagmentPipelineWarningString(sTitle), MsgBoxStyle.OkCancel, sTitle);
                     if (MsgBoxResult.Ok != eMsgBoxResultConfirm)
                         return false;
 
@@ -100,8 +100,8 @@ namespace AdjustIISAspNetConfig
 
         private static string GetIISPoolManagmentPipelineWarningString(string sTitle)
         {
-				   return "Warning: the \"Classic\" Managed Pipeline Pool Mode is required to use " + @sTitle + " on IIS. If you continue, " +
-				 @sTitle +
+				   return "Warning: the \"Classic\" Managed Pipeline Pool Mode is required to use " + sTitle + " on IIS. If you continue, " +
+				 sTitle +
 				" will configure this automatically. Beware, this can have impacts in case you are using other Web applications. Do you want to continue the installation ?";
 
         }

@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Win32;
-using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 using System.ServiceProcess;
 using System.Diagnostics;
@@ -19,8 +18,8 @@ namespace AdjustIISAspNetConfig
         public const int IIS_NOT_RUNNING = 30001;
         public const int IIS_METABASE_NOT_INSTALLED = 30002;
         public const int IIS_NOT_INSTALLED = 30003;
-        const string IISRegKeyName = "Software\\\\Microsoft\\\\InetStp";
-        const string IISRegComponentKeyName = "Software\\\\Microsoft\\\\InetStp\\\\Components";
+        const string IISRegKeyName = "Software\\Microsoft\\InetStp";
+        const string IISRegComponentKeyName = "Software\\Microsoft\\InetStp\\Components";
         const string IISRegKeyValue = "MajorVersion";
         const string IISRegKeyMinorVersionValue = "MinorVersion";
         const string IISRegMetaKeyValue = "Metabase";
@@ -77,7 +76,6 @@ namespace AdjustIISAspNetConfig
             pValue = Conversions.ToInteger(pValue);
             if (bMetaCheck)
             {
-                pValue = Conversions.ToInteger(pValue);
                 bool bADSICheck = CUtil.GetKeyValue(Registry.LocalMachine, IISRegComponentKeyName, IISRegADSIKeyValue, ref pValue);
                 pValue = Conversions.ToInteger(pValue);
                 if (bADSICheck)
